@@ -254,7 +254,7 @@ namespace PointManagement
             // not disable the buttons first, unlike the accumulate button.
             inputForm.Confirmed += (points) =>
             {
-                currentPoints = points;
+                currentPoints = points.Replace(",", "");
                 btnPoints.Text = currentPoints + "P";
                 
                 // 입력 완료 후 자동으로 PerformSetting 호출

@@ -9,8 +9,21 @@ namespace PointManagement
     {
         public const string CONFIG_FOLDER = "RallazaApp";
 
+        // 서버 주소 설정 (환경 변수 POINT_SERVER가 있으면 모든 서버 주소를 그 위에 만든다)
+        private static string PointServer => string.IsNullOrEmpty(Environment.GetEnvironmentVariable("POINT_SERVER"))
+            ? null : Environment.GetEnvironmentVariable("POINT_SERVER").TrimEnd('/');
+
         // API 설정
-        public static string APIDomain => "https://api.example/api";
+        public static string APIDomain => PointServer == null ? "https://api.example/api" : PointServer + "/api";
+
+        // 포인트 서버 (승인/거절, 웹소켓)
+        public static string PointServerDomain => PointServer ?? "https://pointserver.example:8081";
+
+        // QR 서버
+        public static string QRServerDomain => PointServer ?? "https://qr-server.example:8081";
+
+        // 업데이트 확인 주소
+        public static string UpdateURL => PointServer == null ? "https://update.example/ota/pos-windows" : PointServer + "/ota/pos-windows";
 
         public static System.Drawing.Color publicColor => System.Drawing.Color.FromArgb(52, 136, 206);
 
@@ -404,7 +417,8 @@ namespace PointManagement
                 json = json.Trim();
                 if (json.StartsWith("{") && json.EndsWith("}"))
                 {
-                    json = json.Substring(1, json.Length - 2);
+                    // 닫는 중괄호는 남겨 두어 마지막 쌍도 '}'에서 저장되게 한다
+                    json = json.Substring(1, json.Length - 1);
                     
                     bool inString = false;
                     bool escapeNext = false;
@@ -444,9 +458,8 @@ namespace PointManagement
                             continue;
                         }
                         
-                        // The closing brace was removed at the start, so the final pair is stored
-                        // only if a ',' or '}' comes later; a last pair with no trailing comma is
-                        // dropped.
+                        // Each pair is stored at its ',' or, for the last pair, at the closing
+                        // brace, which was kept at the start.
                         if (!inString && (c == ',' || c == '}'))
                         {
                             // 키-값 쌍 처리

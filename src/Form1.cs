@@ -964,7 +964,7 @@ namespace PointManagement
                 WebClient client = new WebClient();
                 client.Headers[HttpRequestHeader.Accept] = "application/json";
                 client.Headers[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows NT 10.0; Win64; x64)";
-                string response = client.DownloadString("https://update.example/ota/pos-windows");
+                string response = client.DownloadString(Config.UpdateURL);
 
                 Console.WriteLine("서버 응답: " + response);
 
