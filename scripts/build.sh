@@ -7,3 +7,8 @@ dotnet build "$top/tests/PointManagement.Tests/PointManagement.Tests.csproj" -c 
 dotnet build "$top/stubs/PointServer/PointServer.csproj" -c Release -nologo -v q
 # Windows 에는 늘 있는 HKCU\...\CurrentVersion\Run 키가 Mono 레지스트리에는 없다
 csharp -e 'Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run").Close();'
+# Windows API 대역 (stubs/native): 프로그램 옆에 libGdi32.so, libuser32.so 로 둔다
+for dir in "$top/src/bin/Release/net48" "$top/tests/PointManagement.Tests/bin/Release/net48"; do
+  gcc -shared -fPIC -o "$dir/libGdi32.so" "$top/stubs/native/gdi32.c" -lgdiplus
+  gcc -shared -fPIC -o "$dir/libuser32.so" "$top/stubs/native/user32.c"
+done

@@ -9,7 +9,7 @@ for _ in $(seq 50); do
 done
 export POINT_SERVER="http://127.0.0.1:$port"
 if [ -z "$DISPLAY" ]; then
-  Xvfb :77 -screen 0 1280x800x24 >/dev/null 2>&1 &
+  Xvfb :77 -screen 0 1920x1080x24 >/dev/null 2>&1 &
   xvfb_pid=$!
   export DISPLAY=:77
   sleep 1

@@ -45,7 +45,7 @@ namespace PointManagement
             ShowInTaskbar = false;
             TopMost = true;
             BackColor = Color.White;
-            Size = new Size(200, 48);
+            Size = new Size(250, 48);
             Text = "포인트 관리";
 
             // 적립 버튼
@@ -69,7 +69,7 @@ namespace PointManagement
                 Name = "quickEarnButton",
                 Text = "간편",
                 Location = new Point(140, 0),
-                Size = new Size(60, 48),
+                Size = new Size(55, 48),
                 FlatStyle = FlatStyle.Flat,
                 BackColor = Color.White,
                 ForeColor = Config.publicColor,
@@ -78,8 +78,25 @@ namespace PointManagement
             btnQuick.FlatAppearance.BorderSize = 0;
             btnQuick.Click += BtnQuick_Click;
 
+            // 메뉴 버튼 (누를 때마다 메뉴를 열고 닫는다)
+            Button btnMenu = new Button
+            {
+                Name = "menuButton",
+                Text = "메뉴",
+                Location = new Point(195, 0),
+                Size = new Size(55, 48),
+                FlatStyle = FlatStyle.Flat,
+                BackColor = Color.White,
+                ForeColor = Config.publicColor,
+                Font = new Font("맑은 고딕", 10, FontStyle.Bold)
+            };
+            btnMenu.FlatAppearance.BorderSize = 0;
+            btnMenu.Click += (s, e) => MenuFormStateManager.ToggleMenuForm(() =>
+                new MenuForm(userMid, accessToken, refreshToken, isFixing, earnState) { Location = new Point(Left - 182, Bottom - 368) });
+
             Controls.Add(btnEarn);
             Controls.Add(btnQuick);
+            Controls.Add(btnMenu);
 
             // 상태 패널 (바 바로 위, 클릭 통과)
             statusPanel = new MouseTransparentForm

@@ -901,10 +901,10 @@ namespace PointManagement
             if (e.Button == MouseButtons.Left)
             {
                 // WinAPI 메서드 호출을 위한 참조
-                PointSettingsNewFormNativeMethods.ReleaseCapture();
+                NativeMethods.ReleaseCapture();
                 // The message and its arguments are passed straight to the native helper declared
                 // elsewhere.
-                PointSettingsNewFormNativeMethods.SendMessage(this.Handle, 0xA1, 0x02, 0);
+                NativeMethods.SendMessage(this.Handle, 0xA1, 0x02, 0);
             }
         }
         

@@ -48,6 +48,16 @@ namespace PointManagement.Tests
             return result.Key == 200 ? Convert.ToInt32(result.Value["point"]) : 0;
         }
 
+        // 매장 설정을 데이터 파일의 값으로 되돌린다 (포인트, 고정 안함, 3%, 최소 1,000)
+        public static void ResetShop()
+        {
+            string token = Token();
+            Send("POST", "/api/set/earn-state", "{\"earn_state\":\"point\"}", token);
+            Send("POST", "/api/set/fixing", "{\"fixing\":false,\"point\":0}", token);
+            Send("POST", "/api/set/min-point", "{\"point\":1000}", token);
+            Send("POST", "/api/set/earn-percent", "{\"percent\":3}", token);
+        }
+
         public static Dictionary<string, object> My() => Send("GET", "/api/my", null, Token()).Value;
     }
 }

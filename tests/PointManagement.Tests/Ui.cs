@@ -44,7 +44,7 @@ namespace PointManagement.Tests
                 Reset();
                 try { body(); }
                 catch (Exception ex) { error = ex; }
-                finally { CloseAll(); Reset(); done.Set(); }
+                finally { CloseAll(); error = handlerError ?? error; Reset(); done.Set(); }
             });
             if (!done.Wait(90000)) throw new TimeoutException("UI 작업이 끝나지 않았습니다.");
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
@@ -58,15 +58,31 @@ namespace PointManagement.Tests
             foreach (Action action in queue.GetConsumingEnumerable()) action();
         }
 
+        private static readonly HashSet<Form> seen = new HashSet<Form>();
+        private static Exception handlerError;
+
+        // 모달 창마다 처리를 한 번 메시지로 보낸다: 처리 중에 또 모달 창이 떠도 타이머가 계속 돈다
         private static void HandleDialogs()
         {
-            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && !seen.Contains(f)).ToList())
             {
-                if (OnDialog != null && OnDialog(form)) continue;
-                Dialogs.Add(TextOf(form));
-                Button answer = Answer == null ? null : Find<Button>(form, b => b.Text == Answer);
-                if (answer != null) answer.PerformClick();
-                else form.Close();
+                seen.Add(form);
+                form.BeginInvoke(new MethodInvoker(() =>
+                {
+                    try
+                    {
+                        if (OnDialog != null && OnDialog(form)) return;
+                        Dialogs.Add(TextOf(form));
+                        Button answer = Answer == null ? null : Find<Button>(form, b => b.Text == Answer);
+                        if (answer != null) answer.PerformClick();
+                        else form.Close();
+                    }
+                    catch (Exception ex)
+                    {
+                        handlerError = handlerError ?? ex;
+                        form.Close();
+                    }
+                }));
             }
         }
 
@@ -139,11 +155,14 @@ namespace PointManagement.Tests
         private static void Reset()
         {
             Dialogs.Clear();
+            seen.Clear();
+            handlerError = null;
             OnDialog = null;
             Answer = null;
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Config.SetStartWithWindows(false);
+            Stub.ResetShop();
         }
 
         public static void CloseAll()
