@@ -1579,7 +1579,7 @@ namespace PointManagement
                 }
             }
 
-            string baseApiUrl = "https://qr-server.example:8081/api/generate/qr?url=";
+            string baseApiUrl = Config.QRServerDomain + "/api/generate/qr?url=";
             
             // 최종 API URL 구성 - 추가 매개변수 없이 URL만 전달
             return baseApiUrl + encodedUrl;

@@ -54,8 +54,10 @@ namespace PointManagement
             foreach (char c in text) {
                 if (char.IsDigit(c)) {
                     numOnly += c;
+                } else if (c == ',' && numOnly.Length > 0) {
+                    // 천 단위 구분 기호는 건너뛰므로 "1,500원" 은 1500 이 된다
+                    continue;
                 } else if (numOnly.Length > 0) {
-                    // Only the first digit run is used, so "1,500원" yields 1, not 1500.
                     break; // 첫 번째 숫자 그룹만 사용
                 }
             }
