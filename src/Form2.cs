@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Net;
+using System.Net.WebSockets;
 using System.Text;
+using System.Threading;
 using System.Web.Script.Serialization;
 using System.Windows.Forms;
 
@@ -27,6 +30,7 @@ namespace PointManagement
         private Button btnEarn;
         private MouseTransparentForm statusPanel;
         private Label statusLabel;
+        private ClientWebSocket socket;
 
         public bool IsFixing
         {
@@ -127,7 +131,9 @@ namespace PointManagement
                 statusPanel.Location = new Point(Left, Top - statusPanel.Height - 3);
                 statusPanel.Show();
                 RefreshStatusInfo();
+                ListenToPointServer();
             };
+            FormClosed += (s, e) => socket?.Abort();
         }
 
         public string GetEarnState()
@@ -249,6 +255,45 @@ namespace PointManagement
             using (var alert = new CustomAlertForm(message, "알림"))
             {
                 alert.ShowDialog();
+            }
+        }
+
+        // 포인트 서버 웹소켓: 태블릿 상태와 포인트 사용 요청을 받아 WebSocketSync 에 넘긴다
+        private async void ListenToPointServer()
+        {
+            WebSocketSync sync = new WebSocketSync(this, (requestId, phoneNumber, points) =>
+                new PendingApprovalForm(userMid, requestId, phoneNumber, points, accessToken, refreshToken).Show());
+            try
+            {
+                socket = new ClientWebSocket();
+                socket.Options.SetRequestHeader("Authorization", accessToken);
+                string url = Config.PointServerDomain.Replace("https://", "wss://").Replace("http://", "ws://") + "/ws?mid=" + userMid;
+                await socket.ConnectAsync(new Uri(url), CancellationToken.None);
+
+                byte[] buffer = new byte[8192];
+                while (socket.State == WebSocketState.Open)
+                {
+                    using (MemoryStream message = new MemoryStream())
+                    {
+                        WebSocketReceiveResult result;
+                        do
+                        {
+                            result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                            message.Write(buffer, 0, result.Count);
+                        }
+                        while (!result.EndOfMessage);
+
+                        if (result.MessageType == WebSocketMessageType.Close)
+                        {
+                            break;
+                        }
+                        sync.ProcessMessage(Encoding.UTF8.GetString(message.ToArray()));
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("웹소켓 연결 오류: " + ex.Message);
             }
         }
 

@@ -526,7 +526,7 @@ namespace PointManagement
                 }
                 
                 // API 엔드포인트
-                string endpoint = "https://pointserver.example:8081/api/point/" + action;
+                string endpoint = Config.PointServerDomain + "/api/point/" + action;
                 
                 // HttpWebRequest 사용
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(endpoint);
