@@ -68,33 +68,11 @@ namespace PointManagement
             btnEarn.Click += BtnEarn_Click;
 
             // 간편 적립 버튼 (AccumulateSettingsForm)
-            Button btnQuick = new Button
-            {
-                Name = "quickEarnButton",
-                Text = "간편",
-                Location = new Point(140, 0),
-                Size = new Size(55, 48),
-                FlatStyle = FlatStyle.Flat,
-                BackColor = Color.White,
-                ForeColor = Config.publicColor,
-                Font = new Font("맑은 고딕", 10, FontStyle.Bold)
-            };
-            btnQuick.FlatAppearance.BorderSize = 0;
+            Button btnQuick = CreateSmallButton("quickEarnButton", "간편", 140);
             btnQuick.Click += BtnQuick_Click;
 
             // 메뉴 버튼 (누를 때마다 메뉴를 열고 닫는다)
-            Button btnMenu = new Button
-            {
-                Name = "menuButton",
-                Text = "메뉴",
-                Location = new Point(195, 0),
-                Size = new Size(55, 48),
-                FlatStyle = FlatStyle.Flat,
-                BackColor = Color.White,
-                ForeColor = Config.publicColor,
-                Font = new Font("맑은 고딕", 10, FontStyle.Bold)
-            };
-            btnMenu.FlatAppearance.BorderSize = 0;
+            Button btnMenu = CreateSmallButton("menuButton", "메뉴", 195);
             btnMenu.Click += (s, e) => MenuFormStateManager.ToggleMenuForm(() =>
                 new MenuForm(userMid, accessToken, refreshToken, isFixing, earnState) { Location = new Point(Left - 182, Bottom - 368) });
 
@@ -134,6 +112,24 @@ namespace PointManagement
                 ListenToPointServer();
             };
             FormClosed += (s, e) => socket?.Abort();
+        }
+
+        // 바 오른쪽의 작은 흰 버튼
+        private Button CreateSmallButton(string name, string text, int x)
+        {
+            Button button = new Button
+            {
+                Name = name,
+                Text = text,
+                Location = new Point(x, 0),
+                Size = new Size(55, 48),
+                FlatStyle = FlatStyle.Flat,
+                BackColor = Color.White,
+                ForeColor = Config.publicColor,
+                Font = new Font("맑은 고딕", 10, FontStyle.Bold)
+            };
+            button.FlatAppearance.BorderSize = 0;
+            return button;
         }
 
         public string GetEarnState()
