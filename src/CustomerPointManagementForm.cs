@@ -15,18 +15,14 @@ namespace PointManagement
     /// </summary>
     public class CustomerPointManagementForm : Form
     {
-        private string userMid;
         private string accessToken;
-        private string refreshToken;
         private string earnState;
         private ListView listCustomers;
         private SimpleListViewSorter sorter = new SimpleListViewSorter();
 
         public CustomerPointManagementForm(string mid, string _accessToken, string _refreshToken, string _earnState)
         {
-            userMid = mid;
             accessToken = _accessToken;
-            refreshToken = _refreshToken;
             earnState = _earnState;
             bool isStamp = "stamp".Equals(earnState, StringComparison.OrdinalIgnoreCase);
 

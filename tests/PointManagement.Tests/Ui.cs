@@ -23,9 +23,6 @@ namespace PointManagement.Tests
         // 모달 창이 뜨면 부르는 처리기: true를 돌려주면 그 창은 처리기가 맡은 것으로 본다
         public static Func<Form, bool> OnDialog;
 
-        // 기본 처리에서 누를 버튼 글 (없으면 창을 닫는다)
-        public static string Answer;
-
         public static void Run(Action body)
         {
             lock (queue)
@@ -73,9 +70,7 @@ namespace PointManagement.Tests
                     {
                         if (OnDialog != null && OnDialog(form)) return;
                         Dialogs.Add(TextOf(form));
-                        Button answer = Answer == null ? null : Find<Button>(form, b => b.Text == Answer);
-                        if (answer != null) answer.PerformClick();
-                        else form.Close();
+                        form.Close();
                     }
                     catch (Exception ex)
                     {
@@ -158,7 +153,6 @@ namespace PointManagement.Tests
             seen.Clear();
             handlerError = null;
             OnDialog = null;
-            Answer = null;
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             Config.SetStartWithWindows(false);
