@@ -1386,7 +1386,7 @@ namespace PointManagement
                 // 개선된 UI의 포인트 관리 폼 열기
                 var settingsForm = new PointSettingsNewForm(userMid, accessToken, refreshToken, isFixing, earnState);
                 settingsForm.StartPosition = FormStartPosition.CenterParent;
-                settingsForm.ShowDialog(this);
+                ShowDialogOnScreen(settingsForm);
                 
                 // MenuFormStateManager를 통해 MenuForm 닫기
                 MenuFormStateManager.CloseCurrentMenuForm();
@@ -1414,7 +1414,7 @@ namespace PointManagement
                 // 고객 포인트 관리 폼 열기
                 var customerPointForm = new CustomerPointManagementForm(userMid, accessToken, refreshToken, earnState);
                 customerPointForm.StartPosition = FormStartPosition.CenterParent;
-                customerPointForm.ShowDialog(this);
+                ShowDialogOnScreen(customerPointForm);
                 
                 // MenuFormStateManager를 통해 MenuForm 닫기
                 MenuFormStateManager.CloseCurrentMenuForm();
@@ -1441,7 +1441,7 @@ namespace PointManagement
                 // 소셜 계정 설정 폼 열기
                 var socialAccountForm = new SettingSocialAccount(userMid, null);
                 socialAccountForm.StartPosition = FormStartPosition.CenterParent;
-                socialAccountForm.ShowDialog(this);
+                ShowDialogOnScreen(socialAccountForm);
                 
                 // MenuFormStateManager를 통해 MenuForm 닫기
                 MenuFormStateManager.CloseCurrentMenuForm();
@@ -1468,7 +1468,7 @@ namespace PointManagement
                 // 옵션 설정 폼 열기
                 var optionsForm = new OptionsForm(userMid, accessToken, refreshToken);
                 optionsForm.StartPosition = FormStartPosition.CenterParent;
-                optionsForm.ShowDialog(this);
+                ShowDialogOnScreen(optionsForm);
                 
                 // MenuFormStateManager를 통해 MenuForm 닫기
                 MenuFormStateManager.CloseCurrentMenuForm();
@@ -1484,6 +1484,18 @@ namespace PointManagement
             {
                 btnOptions.Enabled = true; // 버튼 다시 활성화
             }
+        }
+
+        // 메뉴 가운데에 연 창을 Windows 처럼 화면 작업 영역 안으로 옮겨 모달로 띄운다 (Mono 는 Load 뒤에 가운데에 두기만 한다)
+        private void ShowDialogOnScreen(Form form)
+        {
+            form.Shown += (s, e) =>
+            {
+                Rectangle area = Screen.FromControl(this).WorkingArea;
+                form.Location = new Point(Math.Max(area.Left, Math.Min(form.Left, area.Right - form.Width)),
+                                          Math.Max(area.Top, Math.Min(form.Top, area.Bottom - form.Height)));
+            };
+            form.ShowDialog(this);
         }
 
         // URL 생성 헬퍼 메서드

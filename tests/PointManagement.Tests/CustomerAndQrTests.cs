@@ -19,6 +19,7 @@ namespace PointManagement.Tests
             Ui.OnDialog = f =>
             {
                 if (!(f is CustomerPointManagementForm customers)) return false;
+                Assert.True(Screen.PrimaryScreen.WorkingArea.Contains(customers.Bounds), $"화면 밖: {customers.Bounds}");
                 check(Ui.Find<ListView>(customers, l => true));
                 customers.Close();
                 return true;

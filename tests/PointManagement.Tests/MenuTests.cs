@@ -45,6 +45,7 @@ namespace PointManagement.Tests
             {
                 if (!(f is PointSettingsNewForm settings)) return false;
                 Ui.Wait(200);
+                Assert.True(Screen.PrimaryScreen.WorkingArea.Contains(settings.Bounds), $"화면 밖: {settings.Bounds}");
                 ((RadioButton)Ui.Field(settings, stamp ? "rbModeStamp" : "rbModePoint")).Checked = true;
                 ((RadioButton)Ui.Field(settings, fixing ? "rbFixYes" : "rbFixNo")).Checked = true;
                 ((TextBox)Ui.Field(settings, "txtFixedValue")).Text = fixedValue;
