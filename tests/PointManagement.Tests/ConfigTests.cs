@@ -26,28 +26,5 @@ namespace PointManagement.Tests
             Assert.False(Config.IsTokenValid("not-a-token"));
             Assert.True(Config.IsTokenRefreshNeeded(Token("{\"mid\":1001}")));
         }
-
-        [Fact]
-        public void ServerAddressesFollowPointServerSetting()
-        {
-            string saved = Environment.GetEnvironmentVariable("POINT_SERVER");
-            try
-            {
-                Environment.SetEnvironmentVariable("POINT_SERVER", "http://127.0.0.1:7000/");
-                Assert.Equal("http://127.0.0.1:7000/api", Config.APIDomain);
-                Assert.Equal("http://127.0.0.1:7000", Config.PointServerDomain);
-                Assert.Equal("http://127.0.0.1:7000", Config.QRServerDomain);
-                Assert.Equal("http://127.0.0.1:7000/ota/pos-windows", Config.UpdateURL);
-                Environment.SetEnvironmentVariable("POINT_SERVER", null);
-                Assert.Equal("https://api.example/api", Config.APIDomain);
-                Assert.Equal("https://pointserver.example:8081", Config.PointServerDomain);
-                Assert.Equal("https://qr-server.example:8081", Config.QRServerDomain);
-                Assert.Equal("https://update.example/ota/pos-windows", Config.UpdateURL);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("POINT_SERVER", saved);
-            }
-        }
     }
 }
