@@ -16,15 +16,14 @@ namespace PointManagement
     public class CustomerPointManagementForm : Form
     {
         private string accessToken;
-        private string earnState;
+        private bool isStamp;
         private ListView listCustomers;
         private SimpleListViewSorter sorter = new SimpleListViewSorter();
 
         public CustomerPointManagementForm(string mid, string _accessToken, string _refreshToken, string _earnState)
         {
             accessToken = _accessToken;
-            earnState = _earnState;
-            bool isStamp = "stamp".Equals(earnState, StringComparison.OrdinalIgnoreCase);
+            isStamp = "stamp".Equals(_earnState, StringComparison.OrdinalIgnoreCase);
 
             FormBorderStyle = FormBorderStyle.None;
             Size = new Size(420, 460);
@@ -99,7 +98,6 @@ namespace PointManagement
                     throw new InvalidOperationException(data.ContainsKey("message") ? data["message"].ToString() : "응답 오류");
                 }
 
-                bool isStamp = "stamp".Equals(earnState, StringComparison.OrdinalIgnoreCase);
                 listCustomers.BeginUpdate();
                 listCustomers.Items.Clear();
                 foreach (Dictionary<string, object> customer in (ArrayList)data["customers"])
