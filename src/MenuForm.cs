@@ -128,12 +128,14 @@ namespace PointManagement
             Shown += MenuForm_Shown;
         }
 
+        // 타이머가 울리기 전에 수거되지 않도록 필드로 잡아 둔다
+        private System.Threading.Timer initialUpdateTimer;
+
         private void MenuForm_Shown(object sender, EventArgs e)
         {
             Console.WriteLine("MenuForm이 화면에 표시됨 (Shown 이벤트)");
             
             // 폼이 실제로 표시된 후 Deactivate 억제를 해제하고 포커스 설정 (한번만 실행)
-            System.Threading.Timer initialUpdateTimer = null;
             initialUpdateTimer = new System.Threading.Timer(state =>
             {
                 try
@@ -288,7 +290,7 @@ namespace PointManagement
                 Console.WriteLine("요청 데이터: " + requestData);
                 
                 // ServicePointManager 보안 프로토콜 설정
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 
                 // HTTP 요청 준비
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(apiUrl);
@@ -702,7 +704,7 @@ namespace PointManagement
                 Console.WriteLine("요청 데이터: " + requestData);
                 
                 // ServicePointManager 보안 프로토콜 설정
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 
                 // HTTP 요청 준비
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(apiUrl);
@@ -817,7 +819,7 @@ namespace PointManagement
                 string refreshUrl = Config.APIDomain + "/auth/refresh";
                 
                 // ServicePointManager 보안 프로토콜 설정
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 
                 // HTTP 요청 준비 - 타임아웃, 사용자 에이전트 등 설정
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(refreshUrl);
@@ -920,7 +922,9 @@ namespace PointManagement
             btn.FlatAppearance.MouseOverBackColor = secondaryColor;
             
             // 모서리가 둥근 버튼 만들기
-            btn.Region = System.Drawing.Region.FromHrgn(CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 8, 8));
+            IntPtr hrgn = CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 8, 8);
+            btn.Region = System.Drawing.Region.FromHrgn(hrgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
+            NativeMethods.DeleteObject(hrgn);
             
             return btn;
         }
@@ -930,8 +934,9 @@ namespace PointManagement
         {
             // 메뉴 타이틀 그리기
             using (Font titleFont = new Font("맑은 고딕", 14 * 0.8F, FontStyle.Bold)) // 20% 축소
+            using (SolidBrush titleBrush = new SolidBrush(textColor))
             {
-                e.Graphics.DrawString("메뉴", titleFont, new SolidBrush(textColor), new Point(8, 12));
+                e.Graphics.DrawString("메뉴", titleFont, titleBrush, new Point(8, 12));
             }
             
             // 구분선 그리기
@@ -1062,6 +1067,7 @@ namespace PointManagement
                 qrCodeForm.Controls.Add(saveQrButton);
 
                 qrCodeForm.ShowDialog();
+                qrCodeForm.Dispose();
             }
             catch (Exception ex)
             {
@@ -1312,7 +1318,9 @@ namespace PointManagement
             this.Controls.Add(btnClose);
             
             // 폼 모서리를 둥글게 설정
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 12, 12));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 12, 12);
+            this.Region = Region.FromHrgn(formRgn);
+            NativeMethods.DeleteObject(formRgn);
 
             // 라벨 및 버튼 간격 조정 - 전체적으로 위로 올리고 카테고리 관계에 맞게 배치
             
@@ -1495,16 +1503,16 @@ namespace PointManagement
                 form.Location = new Point(Math.Max(area.Left, Math.Min(form.Left, area.Right - form.Width)),
                                           Math.Max(area.Top, Math.Min(form.Top, area.Bottom - form.Height)));
             };
-            form.ShowDialog(this);
+            using (form) form.ShowDialog(this); // ShowDialog 로 연 창은 닫아도 해제되지 않는다
         }
 
         // URL 생성 헬퍼 메서드
         private string BuildUrlWithParameters()
         {
             // 현재 토큰 사용
-            string userAccessToken = accessToken;
+            string userAccessToken = Config.IsTokenRefreshNeeded(accessToken) ? null : accessToken;
             
-            // 토큰이 없으면 재발급 시도
+            // 토큰이 없거나 만료되었으면 재발급 시도
             if (string.IsNullOrEmpty(userAccessToken))
             {
                 userAccessToken = RefreshToken();
@@ -1545,6 +1553,7 @@ namespace PointManagement
                 {
                     // QR 코드 표시
                     ShowQRCodeForm(qrImage, targetUrl, title);
+                    qrImage.Dispose();
                 }
                 else
                 {
@@ -1615,10 +1624,8 @@ namespace PointManagement
 
                     byte[] imageData = client.DownloadData(apiUrl);
 
-                    using (MemoryStream ms = new MemoryStream(imageData))
-                    {
-                        return Image.FromStream(ms);
-                    }
+                    // GDI+ 는 이미지가 살아 있는 동안 원본 스트림을 읽으므로 스트림을 닫지 않는다
+                    return Image.FromStream(new MemoryStream(imageData));
                 }
             }
             catch (WebException webEx)

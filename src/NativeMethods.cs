@@ -3,9 +3,12 @@ using System.Runtime.InteropServices;
 
 namespace PointManagement
 {
-    // 테두리 없는 폼을 끌어 옮기기 위한 user32 함수
+    // 테두리 없는 폼을 끌어 옮기기 위한 user32 함수와, 다 쓴 영역 핸들을 지우는 gdi32 함수
     internal static class NativeMethods
     {
+        [DllImport("Gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("user32.dll")]
         public static extern bool ReleaseCapture();
 

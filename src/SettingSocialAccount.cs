@@ -781,6 +781,7 @@ namespace PointManagement
                         alert.ShowDialog();
                     }
                 }
+                errorResponse.Close(); // 오류 응답도 닫아야 연결이 돌아간다
             }
             else
             {

@@ -87,6 +87,11 @@ namespace PointManagement
                         int month = int.Parse(text.Substring(i, 2));
                         int day = int.Parse(text.Substring(i+3, 2));
                         
+                        // 뒤에 " HH:mm" 이 있으면 시각까지 넣어 같은 날의 내역도 순서대로 놓는다
+                        DateTime time;
+                        if (i + 11 <= text.Length && DateTime.TryParseExact(text.Substring(i + 6, 5), "HH:mm", null, System.Globalization.DateTimeStyles.None, out time))
+                            return new DateTime(DateTime.Now.Year, month, day, time.Hour, time.Minute, 0);
+                        
                         // 현재 년도 사용 (정확하지 않지만 기본 정렬 가능)
                         return new DateTime(DateTime.Now.Year, month, day);
                     } catch {

@@ -1,6 +1,7 @@
 /* Windows 의 Gdi32.dll 대역 (Mono 용, libGdi32.so 로 빌드해 프로그램 옆에 둔다).
- * CreateRoundRectRgn 하나만: 둥근 사각형을 libgdiplus 영역(GpRegion)으로 돌려준다.
- * Mono 의 Region.FromHrgn 은 libgdiplus 영역을 그대로 받는다. */
+ * CreateRoundRectRgn: 둥근 사각형을 libgdiplus 영역(GpRegion)으로 돌려준다.
+ * Mono 의 Region.FromHrgn 은 libgdiplus 영역을 받아 복사한다.
+ * DeleteObject: 그 원본 영역을 지운다. */
 typedef void GpPath;
 typedef void GpRegion;
 typedef struct { int X, Y, Width, Height; } GpRect;
@@ -11,6 +12,7 @@ int GdipClosePathFigure(GpPath *path);
 int GdipCreateRegionPath(GpPath *path, GpRegion **region);
 int GdipCreateRegionRectI(const GpRect *rect, GpRegion **region);
 int GdipDeletePath(GpPath *path);
+int GdipDeleteRegion(GpRegion *region);
 
 void *CreateRoundRectRgn(int left, int top, int right, int bottom, int ellipseWidth, int ellipseHeight)
 {
@@ -32,4 +34,9 @@ void *CreateRoundRectRgn(int left, int top, int right, int bottom, int ellipseWi
     GdipCreateRegionPath(path, &region);
     GdipDeletePath(path);
     return region;
+}
+
+int DeleteObject(void *object)
+{
+    return object != 0 && GdipDeleteRegion(object) == 0;
 }
