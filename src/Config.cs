@@ -199,7 +199,7 @@ namespace PointManagement
         }
         
         // 현재 Windows 사용자 계정에 묶인 형태로 비밀번호 보호
-        private static string ProtectCredential(string value)
+        internal static string ProtectCredential(string value)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -212,7 +212,7 @@ namespace PointManagement
         }
 
         // 보호된 비밀번호 복원 (이전 형식으로 저장된 값은 그대로 사용)
-        private static string UnprotectCredential(string value)
+        internal static string UnprotectCredential(string value)
         {
             if (string.IsNullOrEmpty(value))
             {

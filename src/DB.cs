@@ -27,16 +27,18 @@ namespace PointManagement
         }
 
         /// <summary>
-        /// Values are concatenated unescaped, so a ';' or '=' inside any of them, such as a
-        /// password, splits or adds keys. A null field becomes an empty value.
+        /// DbConnectionStringBuilder quotes values, so a ';' or '=' inside any of them, such as a
+        /// password, stays part of that value. A null field becomes an empty value.
         /// </summary>
         public string getDBConnection()
         {
-            return "Server=" + server + ";" +
-                    "Port=" + port + ";" +
-                    "Database=" + databaseName + ";" +
-                    "Uid=" + userId + ";" +
-                    "Pwd=" + password + ";";
+            var builder = new System.Data.Common.DbConnectionStringBuilder();
+            builder["Server"] = server ?? "";
+            builder["Port"] = port ?? "";
+            builder["Database"] = databaseName ?? "";
+            builder["Uid"] = userId ?? "";
+            builder["Pwd"] = password ?? "";
+            return builder.ConnectionString + ";";
         }
     }
 }

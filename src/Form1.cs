@@ -138,10 +138,8 @@ namespace PointManagement
 
                
                 // resources에 등록한 이미지 사용
-                using (var ms = new MemoryStream(PointManagement.Properties.Resources.logo))
-                {
-                    logoPictureBox.Image = Image.FromStream(ms);
-                }
+                // GDI+ 는 이미지가 살아 있는 동안 원본 스트림을 읽으므로 스트림을 닫지 않는다
+                logoPictureBox.Image = Image.FromStream(new MemoryStream(PointManagement.Properties.Resources.logo));
                
                 logo.Controls.Add(logoPictureBox);
             }
@@ -314,7 +312,7 @@ namespace PointManagement
                     {
                         if (!string.IsNullOrEmpty(line))
                         {
-                            string[] parts = line.Split('=');
+                            string[] parts = line.Split(new char[] { '=' }, 2); // 값 안의 '=' 는 값에 남긴다
                             if (parts.Length != 2)
                             {
                                 validFormat = false;
@@ -344,7 +342,7 @@ namespace PointManagement
                     if (config["isAutoLogin"] == "1" && !string.IsNullOrEmpty(config["mid"]) && !string.IsNullOrEmpty(config["password"]))
                     {
                         string savedMid = config["mid"];
-                        string savedPassword = config["password"];
+                        string savedPassword = Config.UnprotectCredential(config["password"]);
                        
                         // UI 설정
                         this.chkAutoLogin.Checked = true;
@@ -465,7 +463,7 @@ namespace PointManagement
                 // 자동 로그인 설정 저장
                 string configContent =
                     "mid=" + mid + Environment.NewLine +
-                    "password=" + password + Environment.NewLine +
+                    "password=" + Config.ProtectCredential(password) + Environment.NewLine +
                     "isAutoLogin=" + (isAutoLogin ? "1" : "0");
                
                 File.WriteAllText(configFilePath, configContent);
@@ -518,7 +516,9 @@ namespace PointManagement
                     Config.ConfigureTls();
 
                     // 로그인 요청 데이터 생성
-                    string postData = "{\"mid\":" + mid + ",\"password\":" + new JavaScriptSerializer().Serialize(password) + "}";
+                    // 숫자 MID 는 그대로 숫자로, 그 밖의 입력은 JSON 문자열로 보낸다
+                    long midNumber;
+                    string postData = "{\"mid\":" + new JavaScriptSerializer().Serialize(long.TryParse(mid, out midNumber) ? (object)midNumber : mid) + ",\"password\":" + new JavaScriptSerializer().Serialize(password) + "}";
 
                     // WebClient 생성 및 헤더 설정
                     var client = new WebClient();
@@ -527,6 +527,7 @@ namespace PointManagement
 
                     // 로그인 요청 전송
                     string response = client.UploadString(Config.APIDomain + "/auth/login", "POST", postData);
+                    client.Dispose();
 
                     // 응답 처리
                     bool loginSuccess = false;
@@ -672,6 +673,10 @@ namespace PointManagement
             if (message.Contains("authentication") || message.Contains("Authentication"))
                 return "인증에 실패했습니다. 아이디와 비밀번호를 확인해주세요.";
 
+            // 누락 항목 메시지에도 필드 이름(password)이 들어가므로 먼저 본다
+            if (message.Contains("Required fields") || message.Contains("required field"))
+                return "필수 입력 항목이 누락되었습니다.";
+
             if (message.Contains("password") || message.Contains("Password"))
                 return "비밀번호가 올바르지 않습니다.";
 
@@ -681,9 +686,6 @@ namespace PointManagement
             if (message.Contains("permission") || message.Contains("Permission"))
                 return "해당 작업을 수행할 권한이 없습니다.";
 
-            if (message.Contains("Required fields") || message.Contains("required field"))
-                return "필수 입력 항목이 누락되었습니다.";
-               
             // 유니코드 이스케이프 시퀀스 처리
             string translated;
             if (message.Contains("\\u"))
@@ -965,6 +967,7 @@ namespace PointManagement
                 client.Headers[HttpRequestHeader.Accept] = "application/json";
                 client.Headers[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows NT 10.0; Win64; x64)";
                 string response = client.DownloadString(Config.UpdateURL);
+                client.Dispose();
 
                 Console.WriteLine("서버 응답: " + response);
 

@@ -68,7 +68,9 @@ namespace PointManagement
             this.TopMost = true;
             // The rounded clip is built from the Size set above with 15x15 corner ellipses. It is
             // not rebuilt, so a later size change keeps the old 180x250 outline.
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15);
+            this.Region = Region.FromHrgn(formRgn);
+            NativeMethods.DeleteObject(formRgn);
 
             // 자동 로그인 토글 버튼
             btnAutoLoginToggle = CreateToggleButton("자동 로그인: OFF", 10, 20);
@@ -194,7 +196,8 @@ namespace PointManagement
                 }
 
                 SaveAutoLoginSetting(isEnabled);
-                UpdateAutoLoginButtonText(isEnabled);
+                // 파일 쓰기가 실패했을 수 있으므로 저장된 상태를 다시 읽어 보여 준다
+                UpdateAutoLoginButtonText(IsAutoLoginEnabled());
             }
             catch (Exception ex)
             {
@@ -413,10 +416,10 @@ namespace PointManagement
                     string[] lines = File.ReadAllLines(configFilePath);
                     foreach (string line in lines)
                     {
-                        string[] parts = line.Split('=');
+                        string[] parts = line.Split(new char[] { '=' }, 2); // 보호된 값은 '=' 로 끝날 수 있다
                         if (parts.Length == 2 && parts[0].Trim() == "password")
                         {
-                            return parts[1].Trim();
+                            return Config.UnprotectCredential(parts[1].Trim());
                         }
                     }
                 }
@@ -456,7 +459,7 @@ namespace PointManagement
                 sb.AppendLine($"mid={mid}");
                 if (!string.IsNullOrEmpty(password))
                 {
-                    sb.AppendLine($"password={password}");
+                    sb.AppendLine($"password={Config.ProtectCredential(password)}");
                 }
                 sb.AppendLine($"isAutoLogin={(isAutoLogin ? "1" : "0")}");
 

@@ -56,7 +56,7 @@ namespace PointManagement
         {
             try
             {
-                using (WebClient client = new WebClient())
+                using (WebClient client = new MenuForm.WebClientWithTimeout())
                 {
                     // Some servers refuse requests without a browser-like User-Agent.
                     client.Headers.Add("User-Agent", "Mozilla/5.0");
@@ -78,7 +78,7 @@ namespace PointManagement
         {
             try
             {
-                using (WebClient client = new WebClient())
+                using (WebClient client = new MenuForm.WebClientWithTimeout())
                 {
                     SetTimeout(client, _connDelay);
                     client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
@@ -122,7 +122,7 @@ namespace PointManagement
         {
             try
             {
-                using (WebClient client = new WebClient())
+                using (WebClient client = new MenuForm.WebClientWithTimeout())
                 {
                     SetTimeout(client, _connDelay);
                     client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
@@ -165,8 +165,8 @@ namespace PointManagement
         {
             try
             {
-                WebRequest webRequest = WebRequest.Create("http://example.com");
-                webRequest.Timeout = timeout;
+                // WebClient 는 제한 시간을 내주지 않으므로 요청마다 제한 시간을 거는 WebClientWithTimeout 에 맡긴다
+                ((MenuForm.WebClientWithTimeout)client).Timeout = timeout;
                 client.Proxy = new WebProxy();
                 client.Proxy.Credentials = CredentialCache.DefaultCredentials;
             }

@@ -40,6 +40,13 @@ namespace PointManagement.Tests
             Ui.Click(login, "로그인");
             Assert.Contains(Ui.Dialogs, d => d.Contains("아이디 또는 비밀번호가 틀렸습니다"));
 
+            // 숫자가 아닌 MID 도 요청을 깨지 않고 틀린 계정으로 거절된다
+            Ui.Dialogs.Clear();
+            ((TextBox)Ui.Field(login, "txtId")).Text = "1001a";
+            ((TextBox)Ui.Field(login, "txtPassword")).Text = Stub.Password;
+            Ui.Click(login, "로그인");
+            Assert.Contains(Ui.Dialogs, d => d.Contains("아이디 또는 비밀번호가 틀렸습니다"));
+
             ((TextBox)Ui.Field(login, "txtId")).Text = "";
             Ui.Click(login, "로그인");
             Assert.Contains(Ui.Dialogs, d => d.Contains("mid를 입력해주세요!"));
@@ -53,11 +60,13 @@ namespace PointManagement.Tests
         {
             Ui.SignIn(autoLogin: true);
             Ui.CloseAll();
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER);
+            Assert.DoesNotContain(Stub.Password, File.ReadAllText(Path.Combine(folder, "login.config")));
             new MyApplicationContext();
             Assert.True(Ui.Pump(() => Ui.Open<Form2>() != null));
             Ui.CloseAll();
 
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER, "login.config"));
+            File.Delete(Path.Combine(folder, "login.config"));
             new MyApplicationContext();
             Assert.True(Ui.Pump(() => Ui.Open<Form2>() != null));
         });
