@@ -250,15 +250,15 @@ namespace PointManagement
             // As an owned form the input popup stays above this form and closes when this form
             // closes.
             inputForm.Owner = this;
-            // This path calls PerformSetting directly on the thread that raises Confirmed. It does
-            // not disable the buttons first, unlike the accumulate button.
+            // Like the accumulate button, this path disables the buttons and runs PerformSetting
+            // on a background thread, so the form does not freeze during the request.
             inputForm.Confirmed += (points) =>
             {
                 currentPoints = points.Replace(",", "");
                 btnPoints.Text = currentPoints + "P";
                 
-                // 입력 완료 후 자동으로 PerformSetting 호출
-                PerformSetting();
+                // 입력 완료 후 적립 버튼과 같이 백그라운드에서 PerformSetting 호출
+                BtnAccumulate_Click(null, EventArgs.Empty);
             };
             inputForm.Show();
         }
@@ -499,6 +499,7 @@ namespace PointManagement
                             string errorMessage = string.Format("상태 코드: {0} ({1})\nURL: {2}", 
                                 (int)response.StatusCode, response.StatusCode, url);
                             
+                            response.Close(); // 오류 응답도 닫아야 연결이 돌아간다
                             MessageBox.Show("URL 실행 오류: " + errorMessage, "오류", 
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }

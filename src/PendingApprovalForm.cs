@@ -358,8 +358,12 @@ namespace PointManagement
             float textWidth = e.Graphics.MeasureString(labelText, lbl.Font).Width;
             // The value starts where the measured prefix ends, e.g. at the pixel width of "사용 금액:
             // ".
-            e.Graphics.DrawString(valueText, new Font(lbl.Font, FontStyle.Bold), new SolidBrush(Config.publicColor), 
-                new PointF(textWidth, (lbl.Height - e.Graphics.MeasureString(valueText, lbl.Font).Height) / 2));
+            using (Font boldFont = new Font(lbl.Font, FontStyle.Bold))
+            using (SolidBrush valueBrush = new SolidBrush(Config.publicColor))
+            {
+                e.Graphics.DrawString(valueText, boldFont, valueBrush, 
+                    new PointF(textWidth, (lbl.Height - e.Graphics.MeasureString(valueText, lbl.Font).Height) / 2));
+            }
         }
 
         // 패널 리사이즈 이벤트 핸들러
@@ -637,8 +641,12 @@ namespace PointManagement
                         Console.WriteLine($"네트워크 오류: {webEx.Message}");
                     }
                     
-                    // 오류 발생해도 폼 닫기
+                    // 실패를 알린 뒤 폼 닫기
                     this.Invoke(new MethodInvoker(() => {
+                        using (CustomAlertForm alert = new CustomAlertForm((action == "approve" ? "승인" : "사용 취소") + "에 실패했습니다: " + webEx.Message, "오류"))
+                        {
+                            alert.ShowDialog(this);
+                        }
                         this.Close();
                     }));
                 }

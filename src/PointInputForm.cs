@@ -254,6 +254,9 @@ namespace PointManagement
                                 lastApiFetchTime = DateTime.Now;
 
                                 UpdateMinUsablePointLabel();
+                                // 서버의 적립 상태에 맞게 제목과 적립 예정 행 높이도 맞춘다
+                                titleLabel.Text = earnState.Equals("stamp", StringComparison.OrdinalIgnoreCase) ? "적립 스탬프 입력" : "결제 금액 입력";
+                                UpdateExpectedPointRowHeight(!isFixing && this.earnState.Equals("point", StringComparison.OrdinalIgnoreCase));
 
                                     int currentValue = 0;
                                     // The expected-point text is recomputed with the new rate only
@@ -984,8 +987,9 @@ namespace PointManagement
             else
             {
                 // Without a parent there is nothing to anchor to, so the form falls back to
-                // centring on the screen.
-                this.StartPosition = FormStartPosition.CenterScreen;
+                // centring on the screen. StartPosition is already applied by Load, so it is
+                // centred directly.
+                this.CenterToScreen();
             }
         }
 

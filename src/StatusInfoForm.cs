@@ -49,7 +49,9 @@ namespace PointManagement
             this.TopMost = true; // 항상 위에 표시
             
             // 둥근 모서리 적용
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15);
+            this.Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
+            NativeMethods.DeleteObject(formRgn);
 
             Panel titlePanel = new Panel
             {
@@ -115,7 +117,9 @@ namespace PointManagement
             closeButton.Click += (s, e) => this.Close();
             
             // 버튼 모서리 둥글게
-            closeButton.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, closeButton.Width, closeButton.Height, 10, 10));
+            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, closeButton.Width, closeButton.Height, 10, 10);
+            closeButton.Region = Region.FromHrgn(buttonRgn);
+            NativeMethods.DeleteObject(buttonRgn);
 
             titlePanel.Controls.Add(titleLabel);
             this.Controls.Add(titlePanel);

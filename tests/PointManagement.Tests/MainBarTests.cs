@@ -59,6 +59,8 @@ namespace PointManagement.Tests
             Ui.Click(panel, "0P");
             PointInputForm input = Ui.Open<PointInputForm>();
             foreach (string key in new[] { "1", "5", "00", "확인" }) Ui.Click(input, key);
+            // 요청은 백그라운드에서 가고, 그동안 버튼은 잠긴다
+            Assert.False(panel.IsDisposed || Ui.Find<Button>(panel, b => b.Text == "▲").Enabled);
             Assert.True(Ui.Pump(() => panel.IsDisposed || !panel.Visible));
             Assert.Equal(1500, Stub.ClaimEarn());
         });

@@ -78,6 +78,15 @@ namespace PointManagement.Tests
             AnswerUseRequest("사용 취소");
             Assert.Equal(before - 500, Balance("01012345678"));
 
+            // 태블릿 쪽에서 먼저 끝난 요청을 승인하면 서버가 거절하고, 실패했다고 알린다
+            string id = (string)Stub.Send("POST", "/tablet/use", "{\"mid\":1001,\"phone_number\":\"01012345678\",\"point\":500}").Value["request_id"];
+            PendingApprovalForm approval = null;
+            Assert.True(Ui.Pump(() => (approval = Ui.Open<PendingApprovalForm>()) != null));
+            Stub.Send("POST", "/api/point/reject", "{\"request_id\":\"" + id + "\",\"status\":\"rejected\"}", Stub.Token());
+            Ui.Click(approval, "승인");
+            Assert.True(Ui.Pump(() => Ui.Dialogs.Exists(d => d.Contains("승인에 실패했습니다"))));
+            Assert.Equal(before - 500, Balance("01012345678"));
+
             Stub.Send("POST", "/api/set/earn-state", "{\"earn_state\":\"stamp\"}", Stub.Token());
             main.RefreshStatusInfo();
             Assert.Contains("5개 스탬프 사용 요청", AnswerUseRequest("사용 취소"));
