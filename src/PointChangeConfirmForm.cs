@@ -50,23 +50,25 @@ namespace PointManagement
             // 폼 기본 설정
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.CenterParent;
-            // This is 10 pixels taller than the fix dialog, because the message has five lines
-            // plus the ratio line. The buttons sit at y=140 and end at 180.
-            Size = new Size(350, 210);
+            // This is taller than the fix dialog, because the message has five lines plus the
+            // ratio line. The buttons sit at y=190 and end at 230.
+            Size = new Size(350, 260);
             BackColor = backgroundColor;
             ShowInTaskbar = false;
             // TopMost keeps the warning above other windows while it is shown.
             TopMost = true;
 
             // 폼 모서리 둥글게
-            Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, Width, Height, 15, 15));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, Width, Height, 15, 15);
+            Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
+            NativeMethods.DeleteObject(formRgn);
 
             // 확인 버튼
-            btnConfirm = CreateStyledButton("확인", 50, 140);
+            btnConfirm = CreateStyledButton("확인", 50, 190);
             btnConfirm.Click += BtnConfirm_Click;
 
             // 취소 버튼
-            btnCancel = CreateStyledButton("취소", 180, 140);
+            btnCancel = CreateStyledButton("취소", 180, 190);
             btnCancel.BackColor = accentColor;
             btnCancel.FlatAppearance.MouseOverBackColor = Color.FromArgb(220, 80, 80);
             btnCancel.Click += BtnCancel_Click;
@@ -85,7 +87,10 @@ namespace PointManagement
             {
                 // A long state name in the title is not wrapped and can run past the 350-pixel
                 // width.
-                e.Graphics.DrawString(currentState + " → " + targetState + " 전환 확인", titleFont, new SolidBrush(textColor), new Point(20, 20));
+                using (SolidBrush titleBrush = new SolidBrush(textColor))
+                {
+                    e.Graphics.DrawString(currentState + " → " + targetState + " 전환 확인", titleFont, titleBrush, new Point(20, 20));
+                }
             }
 
             // 구분선
@@ -103,9 +108,12 @@ namespace PointManagement
                                 "적립 " + currentState + " 방식이 바뀝니다.\n\n" +
                                 "100P = 1 스탬프\n\n" +
                                 "그래도 바꾸시겠습니까?";
-                // The box runs from y=60 to y=130, leaving 10 pixels above the buttons.
-                // Overflowing text is clipped rather than growing the form.
-                e.Graphics.DrawString(content, contentFont, new SolidBrush(textColor), new RectangleF(20, 60, Width - 40, 70));
+                // The box runs from y=60 to y=180, tall enough for all six lines, leaving 10
+                // pixels above the buttons. Overflowing text is clipped rather than growing the form.
+                using (SolidBrush contentBrush = new SolidBrush(textColor))
+                {
+                    e.Graphics.DrawString(content, contentFont, contentBrush, new RectangleF(20, 60, Width - 40, 120));
+                }
             }
         }
 
@@ -128,7 +136,9 @@ namespace PointManagement
             btn.FlatAppearance.MouseOverBackColor = secondaryColor;
 
             // 버튼 모서리 둥글게
-            btn.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 10, 10));
+            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 10, 10);
+            btn.Region = Region.FromHrgn(buttonRgn);
+            NativeMethods.DeleteObject(buttonRgn);
 
             return btn;
         }

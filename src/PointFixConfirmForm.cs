@@ -54,7 +54,9 @@ namespace PointManagement
             ShowInTaskbar = false;
 
             // 폼 모서리 둥글게
-            Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, Width, Height, 15, 15));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, Width, Height, 15, 15);
+            Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
+            NativeMethods.DeleteObject(formRgn);
 
             // 확인 버튼
             btnConfirm = CreateStyledButton("확인", 50, 130);
@@ -81,9 +83,9 @@ namespace PointManagement
         {
             // 제목
             using (Font titleFont = new Font("맑은 고딕", 14, FontStyle.Bold))
+            using (SolidBrush titleBrush = new SolidBrush(textColor))
             {
-                // Only the font is disposed here. The brush is created on every paint.
-                e.Graphics.DrawString(stateText + " 고정 확인", titleFont, new SolidBrush(textColor), new Point(20, 20));
+                e.Graphics.DrawString(stateText + " 고정 확인", titleFont, titleBrush, new Point(20, 20));
             }
 
             // 구분선
@@ -94,12 +96,13 @@ namespace PointManagement
 
             // 메시지 내용
             using (Font contentFont = new Font("맑은 고딕", 10))
+            using (SolidBrush contentBrush = new SolidBrush(textColor))
             {
                 string content = stateText + " 설정을 진행한 후 고정하시겠습니까?\n\n고정하면 고객이 앱에 접속할 때마다\n" +
                                 "자동으로 " + stateText + "가 적립됩니다.";
                 // The box is 60 pixels tall, and text that wraps past it is clipped. A long
                 // stateText can push the last line out of view.
-                e.Graphics.DrawString(content, contentFont, new SolidBrush(textColor), new RectangleF(20, 60, Width - 40, 60));
+                e.Graphics.DrawString(content, contentFont, contentBrush, new RectangleF(20, 60, Width - 40, 60));
             }
         }
 
@@ -126,7 +129,9 @@ namespace PointManagement
             btn.FlatAppearance.MouseOverBackColor = secondaryColor;
 
             // 버튼 모서리 둥글게
-            btn.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 10, 10));
+            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 10, 10);
+            btn.Region = Region.FromHrgn(buttonRgn);
+            NativeMethods.DeleteObject(buttonRgn);
 
             return btn;
         }

@@ -109,7 +109,9 @@ namespace PointManagement
             button.FlatAppearance.MouseOverBackColor = secondaryColor;
             
             // 둥근 모서리 적용
-            button.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, button.Width, button.Height, 10, 10));
+            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, button.Width, button.Height, 10, 10);
+            button.Region = Region.FromHrgn(buttonRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
+            NativeMethods.DeleteObject(buttonRgn);
             
             return button;
         }
@@ -125,7 +127,9 @@ namespace PointManagement
             this.ShowInTaskbar = false;
             
             // 둥근 모서리 폼 적용
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15);
+            this.Region = Region.FromHrgn(formRgn);
+            NativeMethods.DeleteObject(formRgn);
             
             // 버튼 텍스트 설정
             string minLabelText = !string.IsNullOrEmpty(earnState) && earnState.Equals("stamp", StringComparison.OrdinalIgnoreCase) ? "최소 사용 스탬프 설정" : "최소 사용 포인트 설정";
@@ -185,9 +189,10 @@ namespace PointManagement
         {
             // 제목 그리기
             using (Font titleFont = new Font("맑은 고딕", 14, FontStyle.Bold))
+            using (SolidBrush titleBrush = new SolidBrush(textColor))
             {
                 e.Graphics.DrawString("포인트/스탬프 관리", titleFont, 
-                                   new SolidBrush(textColor), new System.Drawing.Point(20, 20));
+                                   titleBrush, new System.Drawing.Point(20, 20));
             }
             
             // 구분선 그리기
@@ -260,6 +265,7 @@ namespace PointManagement
                 SettingMinPointForm minPointForm = new SettingMinPointForm(userMid);
                 minPointForm.StartPosition = FormStartPosition.CenterParent;
                 minPointForm.ShowDialog(this);
+                minPointForm.Dispose(); // ShowDialog 로 연 창은 닫아도 해제되지 않는다
             }
             catch (Exception ex)
             {
@@ -288,6 +294,7 @@ namespace PointManagement
                 SettingPercentFrom percentForm = new SettingPercentFrom();
                 percentForm.StartPosition = FormStartPosition.CenterParent;
                 percentForm.ShowDialog(this);
+                percentForm.Dispose();
             }
             catch (Exception ex)
             {
@@ -813,6 +820,7 @@ namespace PointManagement
                 this.Enabled = false; // 부모 폼 비활성화
                 confirmForm.FormClosed += (s, args) => { this.Enabled = true; }; // 폼 닫힐 때 부모 폼 활성화
                 confirmForm.ShowDialog();
+                confirmForm.Dispose();
                 
             }
             catch (Exception ex)
@@ -903,6 +911,11 @@ namespace PointManagement
             catch (Exception ex)
             {
                 Console.WriteLine("상태 조회 중 오류: " + ex.Message);
+                // 변경은 이미 받아들여졌을 수 있으므로, 화면의 상태가 최신이 아닐 수 있음을 알린다
+                using (var alert = new CustomAlertForm("현재 상태를 불러오지 못했습니다: " + ex.Message, "오류"))
+                {
+                    alert.ShowDialog();
+                }
             }
         }
 

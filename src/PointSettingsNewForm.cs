@@ -295,7 +295,7 @@ namespace PointManagement
                 Checked = !this.isFixing
             };
             // Fires for both the unchecking and the checking radio, so one click runs
-            // UpdateLabelsBasedOnMode twice. The handler only recomputes state, so repeats are
+            // UpdateControlsVisibility twice. The handler only recomputes state, so repeats are
             // harmless.
             rbFixNo.CheckedChanged += RbFix_CheckedChanged;
             fixPanel.Controls.Add(rbFixNo);
@@ -920,8 +920,8 @@ namespace PointManagement
         // 고정 설정 변경 이벤트 핸들러
         private void RbFix_CheckedChanged(object sender, EventArgs e)
         {
-            // 포인트/스탬프 모드와 고정 설정에 따라 UI 업데이트
-            UpdateLabelsBasedOnMode();
+            // 고정 설정은 보이는 행만 바꾸므로, 입력 중인 값은 그대로 두고 UI 만 업데이트
+            UpdateControlsVisibility(rbModePoint.Checked, rbFixYes.Checked);
         }
         
         // 현재 설정 UI에 반영
@@ -1326,10 +1326,7 @@ namespace PointManagement
                     return;
                 }
                 
-                // 입력한 값을 객체에 저장
-                SaveInputValues();
-                
-                // API에 설정 적용
+                // API에 설정 적용 (입력한 값은 ApplySettings 가 원래 값을 백업한 뒤 저장한다)
                 ApplySettings();
             }
             catch (Exception ex)

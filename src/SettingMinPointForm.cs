@@ -395,7 +395,9 @@ namespace PointManagement
             this.ClientSize = new Size(450, 560); // 450x560으로 변경
             
             // 라운드된 창 모양 적용
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 10, 10));
+            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 10, 10);
+            this.Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
+            NativeMethods.DeleteObject(formRgn);
         }
         
         // 확인 버튼 클릭 처리 - PointManagePage에서 사용하던 방식 적용
@@ -477,8 +479,9 @@ namespace PointManagement
                     {
                         // In stamp mode the entered count is scaled by 100 before it is sent, so 5
                         // stamps goes out as {"point":500}. The same scaled value is later written
-                        // into Form2's minUsePoint.
-                        parsedPoint *= 100;
+                        // into Form2's minUsePoint. A count too large for Int32 after scaling throws
+                        // instead of wrapping.
+                        parsedPoint = checked(parsedPoint * 100);
                     }
                 }
                 else

@@ -113,8 +113,8 @@ namespace PointManagement {
                 // 위치 설정
                 this.Location = newLocation;
             } else {
-                // Form2를 찾을 수 없는 경우 화면 중앙에 배치
-                this.StartPosition = FormStartPosition.CenterScreen;
+                // Form2를 찾을 수 없는 경우 화면 중앙에 배치 (Load 에서는 StartPosition 이 이미 적용되었으므로 바로 옮긴다)
+                this.CenterToScreen();
             }
         }
         
