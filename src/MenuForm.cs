@@ -798,7 +798,8 @@ namespace PointManagement
             {
                 Console.WriteLine("액세스 토큰 검사 및 필요시 갱신...");
                 
-                if (string.IsNullOrEmpty(accessToken) || string.IsNullOrEmpty(refreshToken))
+                // 갱신 요청에는 리프레시 토큰만 있으면 되므로, 액세스 토큰이 비어 있어도 갱신한다
+                if (string.IsNullOrEmpty(refreshToken))
                 {
                     Console.WriteLine("토큰 정보가 없어 갱신할 수 없습니다.");
                     return null;
