@@ -267,9 +267,7 @@ namespace PointManagement
             this.Controls.Add(mainLayout);
 
             // 폼 라운딩
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 10, 10);
-            this.Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
-            NativeMethods.DeleteObject(formRgn);
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 10, 10));
 
             // Enter and Escape on the form go through the same OK and Cancel handlers, including
             // the empty check.

@@ -923,9 +923,7 @@ namespace PointManagement
             btn.FlatAppearance.MouseOverBackColor = secondaryColor;
             
             // 모서리가 둥근 버튼 만들기
-            IntPtr hrgn = CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 8, 8);
-            btn.Region = System.Drawing.Region.FromHrgn(hrgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
-            NativeMethods.DeleteObject(hrgn);
+            btn.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 8, 8));
             
             return btn;
         }
@@ -1319,9 +1317,7 @@ namespace PointManagement
             this.Controls.Add(btnClose);
             
             // 폼 모서리를 둥글게 설정
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 12, 12);
-            this.Region = Region.FromHrgn(formRgn);
-            NativeMethods.DeleteObject(formRgn);
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 12, 12));
 
             // 라벨 및 버튼 간격 조정 - 전체적으로 위로 올리고 카테고리 관계에 맞게 배치
             

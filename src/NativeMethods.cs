@@ -7,7 +7,15 @@ namespace PointManagement
     internal static class NativeMethods
     {
         [DllImport("Gdi32.dll")]
-        public static extern bool DeleteObject(IntPtr hObject);
+        private static extern bool DeleteObject(IntPtr hObject);
+
+        // Region.FromHrgn 은 복사본을 만들므로, 복사한 뒤 원본 영역 핸들은 지운다
+        public static System.Drawing.Region RegionFromHrgn(IntPtr hrgn)
+        {
+            System.Drawing.Region region = System.Drawing.Region.FromHrgn(hrgn);
+            DeleteObject(hrgn);
+            return region;
+        }
 
         [DllImport("user32.dll")]
         public static extern bool ReleaseCapture();

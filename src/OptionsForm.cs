@@ -68,9 +68,7 @@ namespace PointManagement
             this.TopMost = true;
             // The rounded clip is built from the Size set above with 15x15 corner ellipses. It is
             // not rebuilt, so a later size change keeps the old 180x250 outline.
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15);
-            this.Region = Region.FromHrgn(formRgn);
-            NativeMethods.DeleteObject(formRgn);
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15));
 
             // 자동 로그인 토글 버튼
             btnAutoLoginToggle = CreateToggleButton("자동 로그인: OFF", 10, 20);

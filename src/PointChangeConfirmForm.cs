@@ -59,9 +59,7 @@ namespace PointManagement
             TopMost = true;
 
             // 폼 모서리 둥글게
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, Width, Height, 15, 15);
-            Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
-            NativeMethods.DeleteObject(formRgn);
+            Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, Width, Height, 15, 15));
 
             // 확인 버튼
             btnConfirm = CreateStyledButton("확인", 50, 190);
@@ -136,9 +134,7 @@ namespace PointManagement
             btn.FlatAppearance.MouseOverBackColor = secondaryColor;
 
             // 버튼 모서리 둥글게
-            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 10, 10);
-            btn.Region = Region.FromHrgn(buttonRgn);
-            NativeMethods.DeleteObject(buttonRgn);
+            btn.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btn.Width, btn.Height, 10, 10));
 
             return btn;
         }

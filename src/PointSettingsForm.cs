@@ -109,9 +109,7 @@ namespace PointManagement
             button.FlatAppearance.MouseOverBackColor = secondaryColor;
             
             // 둥근 모서리 적용
-            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, button.Width, button.Height, 10, 10);
-            button.Region = Region.FromHrgn(buttonRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
-            NativeMethods.DeleteObject(buttonRgn);
+            button.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, button.Width, button.Height, 10, 10));
             
             return button;
         }
@@ -127,9 +125,7 @@ namespace PointManagement
             this.ShowInTaskbar = false;
             
             // 둥근 모서리 폼 적용
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15);
-            this.Region = Region.FromHrgn(formRgn);
-            NativeMethods.DeleteObject(formRgn);
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15));
             
             // 버튼 텍스트 설정
             string minLabelText = !string.IsNullOrEmpty(earnState) && earnState.Equals("stamp", StringComparison.OrdinalIgnoreCase) ? "최소 사용 스탬프 설정" : "최소 사용 포인트 설정";

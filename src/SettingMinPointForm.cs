@@ -395,9 +395,7 @@ namespace PointManagement
             this.ClientSize = new Size(450, 560); // 450x560으로 변경
             
             // 라운드된 창 모양 적용
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 10, 10);
-            this.Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
-            NativeMethods.DeleteObject(formRgn);
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 10, 10));
         }
         
         // 확인 버튼 클릭 처리 - PointManagePage에서 사용하던 방식 적용

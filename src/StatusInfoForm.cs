@@ -49,9 +49,7 @@ namespace PointManagement
             this.TopMost = true; // 항상 위에 표시
             
             // 둥근 모서리 적용
-            IntPtr formRgn = CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15);
-            this.Region = Region.FromHrgn(formRgn); // FromHrgn 은 복사본을 만들므로 원본은 지운다
-            NativeMethods.DeleteObject(formRgn);
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, this.Width, this.Height, 15, 15));
 
             Panel titlePanel = new Panel
             {
@@ -117,9 +115,7 @@ namespace PointManagement
             closeButton.Click += (s, e) => this.Close();
             
             // 버튼 모서리 둥글게
-            IntPtr buttonRgn = CreateRoundRectRgn(0, 0, closeButton.Width, closeButton.Height, 10, 10);
-            closeButton.Region = Region.FromHrgn(buttonRgn);
-            NativeMethods.DeleteObject(buttonRgn);
+            closeButton.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, closeButton.Width, closeButton.Height, 10, 10));
 
             titlePanel.Controls.Add(titleLabel);
             this.Controls.Add(titlePanel);
