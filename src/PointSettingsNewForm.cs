@@ -139,7 +139,7 @@ namespace PointManagement
             this.ShowInTaskbar = false;
             
             // 둥근 모서리 적용
-            this.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, Width, Height, 20, 20));
+            this.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, Width, Height, 20, 20));
             
             // 제목 패널
             Panel titlePanel = new Panel
@@ -200,14 +200,14 @@ namespace PointManagement
             };
             // Clips the panel to rounded corners. The shadow panel below uses the same radius so
             // their outlines match.
-            modePanel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, modePanel.Width, modePanel.Height, 15, 15));
+            modePanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, modePanel.Width, modePanel.Height, 15, 15));
             Panel modeShadow = new Panel
             {
                 Location = new Point(modePanel.Left + 2, modePanel.Top + 2),
                 Size = new Size(modePanel.Width, modePanel.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            modeShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, modeShadow.Width, modeShadow.Height, 15, 15));
+            modeShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, modeShadow.Width, modeShadow.Height, 15, 15));
             // The shadow is added before the panel and offset by 2 px. BringToFront on the panel
             // keeps it above the shadow whatever the add order.
             settingsPanel.Controls.Add(modeShadow);
@@ -260,14 +260,14 @@ namespace PointManagement
                 Size = new Size(460, 70),
                 BackColor = Color.White
             };
-            fixPanel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, fixPanel.Width, fixPanel.Height, 15, 15));
+            fixPanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, fixPanel.Width, fixPanel.Height, 15, 15));
             Panel fixShadow = new Panel
             {
                 Location = new Point(fixPanel.Left + 2, fixPanel.Top + 2),
                 Size = new Size(fixPanel.Width, fixPanel.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            fixShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, fixShadow.Width, fixShadow.Height, 15, 15));
+            fixShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, fixShadow.Width, fixShadow.Height, 15, 15));
             settingsPanel.Controls.Add(fixShadow);
             settingsPanel.Controls.Add(fixPanel);
             fixPanel.BringToFront();
@@ -319,7 +319,7 @@ namespace PointManagement
                 Size = new Size(460, 50),
                 BackColor = Color.White
             };
-            fixedValuePanel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, fixedValuePanel.Width, fixedValuePanel.Height, 15, 15));
+            fixedValuePanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, fixedValuePanel.Width, fixedValuePanel.Height, 15, 15));
             // Tags are set on the fixed and percent panels and their shadows but are not read by
             // any shown method.
             fixedValuePanel.Tag = "FixedValuePanel"; // 태그 추가로 명확하게 식별
@@ -330,7 +330,7 @@ namespace PointManagement
                 Size = new Size(fixedValuePanel.Width, fixedValuePanel.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            fixedValueShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, fixedValueShadow.Width, fixedValueShadow.Height, 15, 15));
+            fixedValueShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, fixedValueShadow.Width, fixedValueShadow.Height, 15, 15));
             fixedValueShadow.Tag = "FixedValueShadow";
             
             settingsPanel.Controls.Add(fixedValueShadow);
@@ -390,7 +390,7 @@ namespace PointManagement
                 Size = new Size(460, 50),
                 BackColor = Color.White
             };
-            percentPanel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, percentPanel.Width, percentPanel.Height, 15, 15));
+            percentPanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, percentPanel.Width, percentPanel.Height, 15, 15));
             percentPanel.Tag = "PercentPanel"; // 태그 추가
             
             percentShadow = new Panel
@@ -399,7 +399,7 @@ namespace PointManagement
                 Size = new Size(percentPanel.Width, percentPanel.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            percentShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, percentShadow.Width, percentShadow.Height, 15, 15));
+            percentShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, percentShadow.Width, percentShadow.Height, 15, 15));
             percentShadow.Tag = "PercentShadow";
             
             settingsPanel.Controls.Add(percentShadow);
@@ -457,7 +457,7 @@ namespace PointManagement
                 Size = new Size(460, 50),
                 BackColor = Color.White
             };
-            minValuePanel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, minValuePanel.Width, minValuePanel.Height, 15, 15));
+            minValuePanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, minValuePanel.Width, minValuePanel.Height, 15, 15));
             
             minValueShadow = new Panel
             {
@@ -465,7 +465,7 @@ namespace PointManagement
                 Size = new Size(minValuePanel.Width, minValuePanel.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            minValueShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, minValueShadow.Width, minValueShadow.Height, 15, 15));
+            minValueShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, minValueShadow.Width, minValueShadow.Height, 15, 15));
             
             settingsPanel.Controls.Add(minValueShadow);
             settingsPanel.Controls.Add(minValuePanel);
@@ -541,7 +541,7 @@ namespace PointManagement
             };
             btnCancel.FlatAppearance.BorderSize = 0;
             btnCancel.Click += BtnCancel_Click;
-            btnCancel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btnCancel.Width, btnCancel.Height, 15, 15));
+            btnCancel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btnCancel.Width, btnCancel.Height, 15, 15));
             
             Panel btnCancelShadow = new Panel
             {
@@ -549,7 +549,7 @@ namespace PointManagement
                 Size = new Size(btnCancel.Width, btnCancel.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            btnCancelShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btnCancelShadow.Width, btnCancelShadow.Height, 15, 15));
+            btnCancelShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btnCancelShadow.Width, btnCancelShadow.Height, 15, 15));
             
             btnPanel.Controls.Add(btnCancelShadow);
             btnPanel.Controls.Add(btnCancel);
@@ -569,7 +569,7 @@ namespace PointManagement
             };
             btnConfirm.FlatAppearance.BorderSize = 0;
             btnConfirm.Click += BtnConfirm_Click;
-            btnConfirm.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btnConfirm.Width, btnConfirm.Height, 15, 15));
+            btnConfirm.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btnConfirm.Width, btnConfirm.Height, 15, 15));
             
             Panel btnConfirmShadow = new Panel
             {
@@ -577,7 +577,7 @@ namespace PointManagement
                 Size = new Size(btnConfirm.Width, btnConfirm.Height),
                 BackColor = Color.FromArgb(20, 0, 0, 0)
             };
-            btnConfirmShadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btnConfirmShadow.Width, btnConfirmShadow.Height, 15, 15));
+            btnConfirmShadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btnConfirmShadow.Width, btnConfirmShadow.Height, 15, 15));
             
             btnPanel.Controls.Add(btnConfirmShadow);
             btnPanel.Controls.Add(btnConfirm);
@@ -600,7 +600,7 @@ namespace PointManagement
                 BackColor = Color.Transparent,
                 BorderStyle = BorderStyle.None
             };
-            keypadPanel.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, keypadPanel.Width, keypadPanel.Height, 15, 15));
+            keypadPanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, keypadPanel.Width, keypadPanel.Height, 15, 15));
             parentPanel.Controls.Add(keypadPanel);
             
             // 키패드 제목 라벨
@@ -645,7 +645,7 @@ namespace PointManagement
                 btn.FlatAppearance.BorderSize = 0;
                 btn.FlatAppearance.MouseOverBackColor = numberBtnHoverColor;
                 btn.FlatAppearance.MouseDownBackColor = numberBtnPressColor;
-                btn.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+                btn.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
                 
                 Panel shadow = new Panel
                 {
@@ -654,7 +654,7 @@ namespace PointManagement
                     BackColor = Color.FromArgb(20, 0, 0, 0),
                     BorderStyle = BorderStyle.None
                 };
-                shadow.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+                shadow.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
                 keypadPanel.Controls.Add(shadow);
                 
                 // 버튼 클릭 이벤트 연결
@@ -682,7 +682,7 @@ namespace PointManagement
             btn0.FlatAppearance.BorderSize = 0;
             btn0.FlatAppearance.MouseOverBackColor = numberBtnHoverColor;
             btn0.FlatAppearance.MouseDownBackColor = numberBtnPressColor;
-            btn0.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+            btn0.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
             
             Panel shadow0 = new Panel
             {
@@ -691,7 +691,7 @@ namespace PointManagement
                 BackColor = Color.FromArgb(20, 0, 0, 0),
                 BorderStyle = BorderStyle.None
             };
-            shadow0.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+            shadow0.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
             keypadPanel.Controls.Add(shadow0);
             
             btn0.Click += (s, e) => KeypadButton_Click(s, e, null);
@@ -714,7 +714,7 @@ namespace PointManagement
             btn00.FlatAppearance.BorderSize = 0;
             btn00.FlatAppearance.MouseOverBackColor = numberBtnHoverColor;
             btn00.FlatAppearance.MouseDownBackColor = numberBtnPressColor;
-            btn00.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+            btn00.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
             
             Panel shadow00 = new Panel
             {
@@ -723,7 +723,7 @@ namespace PointManagement
                 BackColor = Color.FromArgb(20, 0, 0, 0),
                 BorderStyle = BorderStyle.None
             };
-            shadow00.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+            shadow00.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
             keypadPanel.Controls.Add(shadow00);
             
             btn00.Click += (s, e) => KeypadButton_Click(s, e, null);
@@ -746,7 +746,7 @@ namespace PointManagement
             btnClear.FlatAppearance.BorderSize = 0;
             btnClear.FlatAppearance.MouseOverBackColor = Color.FromArgb(255, 220, 220);
             btnClear.FlatAppearance.MouseDownBackColor = Color.FromArgb(255, 200, 200);
-            btnClear.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+            btnClear.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
             
             Panel shadowClear = new Panel
             {
@@ -755,7 +755,7 @@ namespace PointManagement
                 BackColor = Color.FromArgb(20, 0, 0, 0),
                 BorderStyle = BorderStyle.None
             };
-            shadowClear.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
+            shadowClear.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, buttonSize, buttonSize, 15, 15));
             keypadPanel.Controls.Add(shadowClear);
             
             btnClear.Click += (s, e) => 
@@ -789,7 +789,7 @@ namespace PointManagement
             btnBackspace.FlatAppearance.BorderSize = 0;
             btnBackspace.FlatAppearance.MouseOverBackColor = Color.FromArgb(215, 225, 245);
             btnBackspace.FlatAppearance.MouseDownBackColor = Color.FromArgb(200, 215, 235);
-            btnBackspace.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btnBackspace.Width, btnBackspace.Height, 15, 15));
+            btnBackspace.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btnBackspace.Width, btnBackspace.Height, 15, 15));
             
             Panel shadowBackspace = new Panel
             {
@@ -798,7 +798,7 @@ namespace PointManagement
                 BackColor = Color.FromArgb(20, 0, 0, 0),
                 BorderStyle = BorderStyle.None
             };
-            shadowBackspace.Region = Region.FromHrgn(CreateRoundRectRgn(0, 0, btnBackspace.Width, btnBackspace.Height, 15, 15));
+            shadowBackspace.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, btnBackspace.Width, btnBackspace.Height, 15, 15));
             keypadPanel.Controls.Add(shadowBackspace);
             
             btnBackspace.Click += (s, e) => 
