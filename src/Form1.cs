@@ -19,7 +19,7 @@ namespace PointManagement
     public class Form1 : Form
     {
         private WebClient webClient;
-        private Button b;
+        private Button clickedLoginButton;
         private CheckBox chkAutoLogin;
         private TextBox txtId;
         private TextBox txtPassword;
@@ -269,10 +269,10 @@ namespace PointManagement
         private void btnLogin_Click(object sender, EventArgs e)
         {
             // 버튼 상태 변경
-            b = (Button)sender;
-            b.Enabled = false;
-            b.Text = "로그인 중...";
-            b.BackColor = Color.Gray;
+            clickedLoginButton = (Button)sender;
+            clickedLoginButton.Enabled = false;
+            clickedLoginButton.Text = "로그인 중...";
+            clickedLoginButton.BackColor = Color.Gray;
            
             // 로그인 이벤트 핸들러 호출
             BtnLogin_Click(sender, e, txtId.Text, txtPassword.Text);
@@ -735,11 +735,11 @@ namespace PointManagement
         // 로그인 버튼 상태 초기화
         private void ResetLoginButton()
         {
-            if (this.b != null)
+            if (this.clickedLoginButton != null)
             {
-                this.b.Enabled = true;
-                this.b.Text = "로그인";
-                this.b.BackColor = Config.publicColor;
+                this.clickedLoginButton.Enabled = true;
+                this.clickedLoginButton.Text = "로그인";
+                this.clickedLoginButton.BackColor = Config.publicColor;
             }
            
             if (this.btnLogin != null)

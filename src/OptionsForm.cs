@@ -21,7 +21,7 @@ namespace PointManagement
         private Button btnStatusPanelToggle;
         private Button btnTabletStatusToggle;
         private Button btnStartWithWindowsToggle;
-        private Button btnSave;
+        private Button btnConfirm;
 
         [DllImport("Gdi32.dll", EntryPoint = "CreateRoundRectRgn")]
         private static extern IntPtr CreateRoundRectRgn(int nLeftRect, int nTopRect, int nRightRect, int nBottomRect, int nWidthEllipse, int nHeightEllipse);
@@ -91,7 +91,7 @@ namespace PointManagement
             this.Controls.Add(btnStartWithWindowsToggle);
 
             // 확인 버튼
-            btnSave = new Button
+            btnConfirm = new Button
             {
                 Text = "확인",
                 Size = new Size(80, 30),
@@ -102,9 +102,9 @@ namespace PointManagement
                 Font = new Font("맑은 고딕", 9F, FontStyle.Bold),
                 Cursor = Cursors.Hand
             };
-            btnSave.FlatAppearance.BorderSize = 0;
-            btnSave.Click += BtnConfirm_Click;
-            this.Controls.Add(btnSave);
+            btnConfirm.FlatAppearance.BorderSize = 0;
+            btnConfirm.Click += BtnConfirm_Click;
+            this.Controls.Add(btnConfirm);
         }
 
         private Button CreateToggleButton(string text, int x, int y)

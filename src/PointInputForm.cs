@@ -469,11 +469,11 @@ namespace PointManagement
                     long exp = Convert.ToInt64(payload["exp"]);
 
                     // Unix timestamp를 DateTime으로 변환
-                    DateTime expirationTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
                     // Seconds since the Unix epoch in UTC, matching the JWT "exp" claim. A refresh
                     // is reported when fewer than 600 seconds remain, so exp = now+300 refreshes
                     // and exp = now+900 does not.
-                    long currentTimeSeconds = (long)(DateTime.UtcNow - expirationTime).TotalSeconds;
+                    long currentTimeSeconds = (long)(DateTime.UtcNow - unixEpoch).TotalSeconds;
 
                     // 1) 이미 만료된 경우
                     // 2) 또는 10분(600초) 이내에 만료될 예정인 경우

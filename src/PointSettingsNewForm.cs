@@ -2012,23 +2012,23 @@ namespace PointManagement
                 
                 // 포인트 모드인지 스탬프 모드인지 확인
                 bool isPointMode = rbModePoint.Checked;
-                string holeValue;
+                string pointToSend;
                 
                 // API에 전송할 값 준비
                 if (isPointMode)
                 {
                     // 포인트 모드일 때는 포인트 값을 그대로 전송
-                    holeValue = inputValue.ToString();
+                    pointToSend = inputValue.ToString();
                 }
                 else
                 {
                     // 스탬프 모드일 때는 스탬프 값을 100으로 곱해서 포인트로 변환
                     int pointValue = inputValue * 100;
-                    holeValue = pointValue.ToString();
+                    pointToSend = pointValue.ToString();
                 }
                 
                 // 요청 데이터
-                string requestData = $"{{\"point\":{holeValue}}}";
+                string requestData = $"{{\"point\":{pointToSend}}}";
                 Console.WriteLine("최소 사용값 설정 요청: " + url);
                 Console.WriteLine("요청 데이터: " + requestData);
                 

@@ -20,14 +20,14 @@ namespace PointManagement
         {
             get
             {
-                return this._connDelay;
+                return this._timeoutMs;
             }
             set
             {
-                this._connDelay = value;
+                this._timeoutMs = value;
             }
         }
-        private int _connDelay = 30000;
+        private int _timeoutMs = 30000;
 
         public SimpleWebClient()
         {
@@ -60,7 +60,7 @@ namespace PointManagement
                 {
                     // Some servers refuse requests without a browser-like User-Agent.
                     client.Headers.Add("User-Agent", "Mozilla/5.0");
-                    SetTimeout(client, _connDelay);
+                    SetTimeout(client, _timeoutMs);
                     return client.DownloadString(url);
                 }
             }
@@ -80,7 +80,7 @@ namespace PointManagement
             {
                 using (WebClient client = new MenuForm.WebClientWithTimeout())
                 {
-                    SetTimeout(client, _connDelay);
+                    SetTimeout(client, _timeoutMs);
                     client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                     client.Headers.Add(HttpRequestHeader.Accept, "application/json");
                     return client.UploadString(url, method, data);
@@ -124,7 +124,7 @@ namespace PointManagement
             {
                 using (WebClient client = new MenuForm.WebClientWithTimeout())
                 {
-                    SetTimeout(client, _connDelay);
+                    SetTimeout(client, _timeoutMs);
                     client.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                     client.Headers.Add(HttpRequestHeader.Accept, "application/json");
                     // A null or empty token sends no Auth-Token header at all, rather than an

@@ -11,8 +11,8 @@ namespace PointManagement
     public class TabletStatusForm : Form
     {
         private string userMid;
-        private string requestId;
-        private string points;
+        private string tabletMid;
+        private string status;
         private string accessToken;
         private string refreshToken;
         
@@ -21,11 +21,11 @@ namespace PointManagement
         private string baseStatusText;
         private Label statusLabel;
 
-        public TabletStatusForm(string _mid, string _requestId, string _points, string _accessToken, string _refreshToken)
+        public TabletStatusForm(string _mid, string _tabletMid, string _status, string _accessToken, string _refreshToken)
         {
             userMid = _mid;
-            requestId = _requestId;
-            points = _points;
+            tabletMid = _tabletMid;
+            status = _status;
             accessToken = _accessToken;
             refreshToken = _refreshToken;
 
@@ -65,7 +65,7 @@ namespace PointManagement
             // Status label
             statusLabel = new Label
             {
-                Text = points ?? "알 수 없음",
+                Text = status ?? "알 수 없음",
                 Font = new Font("맑은 고딕", 9, FontStyle.Bold),
                 TextAlign = ContentAlignment.MiddleCenter,
                 ForeColor = Config.publicColor,
@@ -92,14 +92,14 @@ namespace PointManagement
 
         private void TabletStatusForm_Click(object sender, EventArgs e)
         {
-            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 태블릿 상태 알림창 클릭으로 닫힘 - MID: {requestId}");
+            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 태블릿 상태 알림창 클릭으로 닫힘 - MID: {tabletMid}");
             this.Close();
         }
 
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 태블릿 상태 알림창 표시 - MID: {requestId}, Status: {points}");
+            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 태블릿 상태 알림창 표시 - MID: {tabletMid}, Status: {status}");
         }
 
         // 지속적 상태 업데이트 메서드들
@@ -122,27 +122,27 @@ namespace PointManagement
             dotAnimationTimer.Start();
         }
 
-        public void UpdateStatus(string newMid, string newRequestId, string newPoints, string newAccessToken, string newRefreshToken)
+        public void UpdateStatus(string newMid, string newTabletMid, string newStatus, string newAccessToken, string newRefreshToken)
         {
             // 종료 상태인지 확인
-            if (newPoints == "-종료-")
+            if (newStatus == "-종료-")
             {
-                Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 종료 상태 수신으로 TabletStatusForm 닫힘 - MID: {newRequestId}");
+                Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 종료 상태 수신으로 TabletStatusForm 닫힘 - MID: {newTabletMid}");
                 this.Close();
                 return;
             }
             
             // 새로운 상태 정보 업데이트
             userMid = newMid;
-            requestId = newRequestId;
-            points = newPoints;
+            tabletMid = newTabletMid;
+            status = newStatus;
             accessToken = newAccessToken;
             refreshToken = newRefreshToken;
             
             // UI 업데이트
             if (statusLabel != null)
             {
-                string newStatusText = newPoints ?? "알 수 없음";
+                string newStatusText = newStatus ?? "알 수 없음";
                 baseStatusText = newStatusText;
                 
                 // While animating, the label shows one dot straight away and dotCount is reset so
@@ -159,7 +159,7 @@ namespace PointManagement
                 }
             }
             
-            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 태블릿 상태 알림창 업데이트 - MID: {requestId}, Status: {points}");
+            Console.WriteLine($"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] 태블릿 상태 알림창 업데이트 - MID: {tabletMid}, Status: {status}");
         }
 
         protected override void OnFormClosed(FormClosedEventArgs e)
