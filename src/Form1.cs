@@ -25,7 +25,7 @@ namespace PointManagement
         private TextBox txtPassword;
         private Button btnLogin;
         private string configFilePath = System.IO.Path.Combine(
-            System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RallazaApp"),
+            System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER),
             "login.config");
         private string savedPassword;
         private CheckBox chkStartWithWindows;
@@ -454,7 +454,7 @@ namespace PointManagement
             try
             {
                 // 디렉토리 확인
-                string dirPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RallazaApp");
+                string dirPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER);
                 if (!Directory.Exists(dirPath))
                 {
                     Directory.CreateDirectory(dirPath);

@@ -72,7 +72,7 @@ namespace PointManagement
             Console.WriteLine($"MenuForm 생성자: earnState 초기값 = '{earnState}'");
 
             // 설정 파일 경로 초기화
-            string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RallazaApp");
+            string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Config.CONFIG_FOLDER);
             configFilePath = Path.Combine(appDataPath, "login.config");
 
             // 디렉토리 확인

@@ -41,7 +41,7 @@ namespace PointManagement
             // 설정 파일 경로 초기화
             string roamingPath = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "RallazaApp"
+                Config.CONFIG_FOLDER
             );
             // login.config holds key=value lines. The readers below look up the keys password and
             // isAutoLogin; the writer also stores mid.

@@ -1066,7 +1066,7 @@ namespace PointManagement
                 try {
                     // The assignment is process-wide and affects every later HttpWebRequest. If
                     // the combined value is rejected, it falls back to Tls12 | Tls11.
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -1483,7 +1483,7 @@ namespace PointManagement
                     
                     // TLS 설정
                     try {
-                        ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                     } catch (Exception ex) {
                         Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -1714,7 +1714,7 @@ namespace PointManagement
                 
                 // TLS 설정
                 try {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -1803,7 +1803,7 @@ namespace PointManagement
                 
                 // TLS 설정
                 try {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -1896,7 +1896,7 @@ namespace PointManagement
                 
                 // TLS 설정
                 try {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -2004,7 +2004,7 @@ namespace PointManagement
                 
                 // TLS 설정
                 try {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -2124,7 +2124,7 @@ namespace PointManagement
                 
                 // TLS 설정
                 try {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
@@ -2238,7 +2238,7 @@ namespace PointManagement
                 
                 // TLS 설정
                 try {
-                    ServicePointManager.SecurityProtocol = (SecurityProtocolType)12288 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls13 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
                 } catch (Exception ex) {
                     Console.WriteLine("TLS 설정 중 오류: " + ex.Message);
                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11;
