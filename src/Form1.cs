@@ -485,14 +485,10 @@ namespace PointManagement
             this.webClient.Headers[HttpRequestHeader.UserAgent] = "Mozilla/5.0 (Windows NT 6.1; Win64; x64; rv:47.0)";
         }
 
-        private void BtnLogin_Click(object sender, EventArgs e, string _mid, string _pw)
+        private void BtnLogin_Click(object sender, EventArgs e, string mid, string password)
         {
             try
             {
-                // 매개변수로 전달받은 값 사용
-                string mid = _mid;
-                string password = _pw;
-               
                 // 비밀번호를 필드에 저장
                 this.savedPassword = password;
 

@@ -11,7 +11,6 @@ using System.Text;
 using System.Net;
 using System.Web.Script.Serialization;
 using System.Drawing.Imaging;
-using System.Collections;
 using System.Reflection;
 
 namespace PointManagement
@@ -438,145 +437,119 @@ namespace PointManagement
             try
             {
                 // Form2 인스턴스 찾기
-                IEnumerator enumerator = Application.OpenForms.GetEnumerator();
-                try
+                foreach (Form form in Application.OpenForms)
                 {
-                    while (enumerator.MoveNext())
+                    if (form.GetType().Name == "Form2")
                     {
-                        Form form = (Form)enumerator.Current;
-                        if (form.GetType().Name == "Form2")
+                        // Form2의 상태 업데이트 메서드 호출
+                        Console.WriteLine("Form2를 찾았습니다. 상태 변경 알림 시작...");
+                        Console.WriteLine($"MenuForm 현재 상태: isFixing={isFixing}, earnState={earnState}");
+                            
+                        // 1. 먼저 현재 설정된 값에 맞게 Form2 상태 직접 업데이트
+                        MethodInfo update_method = form.GetType().GetMethod("UpdateStatusLabelsWithCurrentState", 
+                            BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                        if (update_method != null)
                         {
-                            // Form2의 상태 업데이트 메서드 호출
-                            Console.WriteLine("Form2를 찾았습니다. 상태 변경 알림 시작...");
-                            Console.WriteLine($"MenuForm 현재 상태: isFixing={isFixing}, earnState={earnState}");
-                            
-                            // 1. 먼저 현재 설정된 값에 맞게 Form2 상태 직접 업데이트
-                            MethodInfo update_method = form.GetType().GetMethod("UpdateStatusLabelsWithCurrentState", 
-                                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                            if (update_method != null)
-                            {
-                                update_method.Invoke(form, null);
-                                Console.WriteLine("Form2의 현재 상태로 레이블 미리 업데이트");
-                            }
-                            
-                            // 2. 그 다음 서버에서 최신 정보 가져오도록 갱신 요청
-                            MethodInfo refreshMethod = form.GetType().GetMethod("RefreshStatusInfo");
-                            if (refreshMethod != null)
-                            {
-                                refreshMethod.Invoke(form, null);
-                                Console.WriteLine("Form2의 상태 정보 새로고침 메서드 호출됨");
-                            }
-                            
-                            // Form2의 isFixing 속성을 직접 업데이트 - 공개 속성으로 가정
-                            PropertyInfo isFixingProp = form.GetType().GetProperty("IsFixing");
-                            if (isFixingProp != null && isFixingProp.CanWrite)
-                            {
-                                isFixingProp.SetValue(form, isFixing, null);
-                                Console.WriteLine($"Form2의 IsFixing 속성을 {isFixing}으로 업데이트");
-                            }
-                            else
-                            {
-                                // 필드로 접근
-                                FieldInfo isFixingField = form.GetType().GetField("isFixing", 
-                                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                                if (isFixingField != null)
-                                {
-                                    isFixingField.SetValue(form, isFixing);
-                                    Console.WriteLine($"Form2의 isFixing 필드를 {isFixing}으로 업데이트");
-                                }
-                            }
-                            
-                            // Form2의 earnState 업데이트
-                            MethodInfo setEarnStateMethod = form.GetType().GetMethod("SetEarnState");
-                            if (setEarnStateMethod != null)
-                            {
-                                setEarnStateMethod.Invoke(form, new object[] { earnState });
-                                Console.WriteLine($"Form2의 earnState를 {earnState}로 업데이트");
-                            }
-                            
-                            // 3. UI 스레드에서 실행 (백그라운드에서 완료되면 다시 업데이트)
-                            form.BeginInvoke(new Action(() => {
-                                try
-                                {
-                                    MethodInfo update_method2 = form.GetType().GetMethod("UpdateStatusLabelsWithCurrentState", 
-                                        BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                                    if (update_method2 != null)
-                                    {
-                                        update_method2.Invoke(form, null);
-                                        Console.WriteLine("Form2의 상태 레이블 다시 업데이트");
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-                                    Console.WriteLine($"UI 스레드에서 상태 업데이트 중 오류: {ex.Message}");
-                                }
-                            }));
-                            
-                            break;
+                            update_method.Invoke(form, null);
+                            Console.WriteLine("Form2의 현재 상태로 레이블 미리 업데이트");
                         }
-                    }
-                }
-                finally
-                {
-                    IDisposable disposable = enumerator as IDisposable;
-                    if (disposable != null)
-                    {
-                        disposable.Dispose();
+                            
+                        // 2. 그 다음 서버에서 최신 정보 가져오도록 갱신 요청
+                        MethodInfo refreshMethod = form.GetType().GetMethod("RefreshStatusInfo");
+                        if (refreshMethod != null)
+                        {
+                            refreshMethod.Invoke(form, null);
+                            Console.WriteLine("Form2의 상태 정보 새로고침 메서드 호출됨");
+                        }
+                            
+                        // Form2의 isFixing 속성을 직접 업데이트 - 공개 속성으로 가정
+                        PropertyInfo isFixingProp = form.GetType().GetProperty("IsFixing");
+                        if (isFixingProp != null && isFixingProp.CanWrite)
+                        {
+                            isFixingProp.SetValue(form, isFixing, null);
+                            Console.WriteLine($"Form2의 IsFixing 속성을 {isFixing}으로 업데이트");
+                        }
+                        else
+                        {
+                            // 필드로 접근
+                            FieldInfo isFixingField = form.GetType().GetField("isFixing", 
+                                BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                            if (isFixingField != null)
+                            {
+                                isFixingField.SetValue(form, isFixing);
+                                Console.WriteLine($"Form2의 isFixing 필드를 {isFixing}으로 업데이트");
+                            }
+                        }
+                            
+                        // Form2의 earnState 업데이트
+                        MethodInfo setEarnStateMethod = form.GetType().GetMethod("SetEarnState");
+                        if (setEarnStateMethod != null)
+                        {
+                            setEarnStateMethod.Invoke(form, new object[] { earnState });
+                            Console.WriteLine($"Form2의 earnState를 {earnState}로 업데이트");
+                        }
+                            
+                        // 3. UI 스레드에서 실행 (백그라운드에서 완료되면 다시 업데이트)
+                        form.BeginInvoke(new Action(() => {
+                            try
+                            {
+                                MethodInfo update_method2 = form.GetType().GetMethod("UpdateStatusLabelsWithCurrentState", 
+                                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                                if (update_method2 != null)
+                                {
+                                    update_method2.Invoke(form, null);
+                                    Console.WriteLine("Form2의 상태 레이블 다시 업데이트");
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                Console.WriteLine($"UI 스레드에서 상태 업데이트 중 오류: {ex.Message}");
+                            }
+                        }));
+                            
+                        break;
                     }
                 }
                 
                 // PointInputForm 인스턴스 찾기 (상태 업데이트를 위해)
-                enumerator = Application.OpenForms.GetEnumerator();
-                try
+                foreach (Form form in Application.OpenForms)
                 {
-                    while (enumerator.MoveNext())
+                    if (form.GetType().Name == "PointInputForm")
                     {
-                        Form form = (Form)enumerator.Current;
-                        if (form.GetType().Name == "PointInputForm")
+                        // PointInputForm의 UpdateFixingState 메서드 호출
+                        try
                         {
-                            // PointInputForm의 UpdateFixingState 메서드 호출
-                            try
+                            MethodInfo updateState = form.GetType().GetMethod("UpdateFixingState");
+                            if (updateState != null)
                             {
-                                MethodInfo updateState = form.GetType().GetMethod("UpdateFixingState");
-                                if (updateState != null)
-                                {
-                                    updateState.Invoke(form, new object[] { isFixing });
-                                    Console.WriteLine("PointInputForm 상태 업데이트 메서드 호출됨");
-                                }
-                                else
-                                {
-                                    // UpdateFixingState 메서드가 없는 경우 필드 직접 업데이트
-                                    FieldInfo fixingField = form.GetType().GetField("isFixing", 
-                                        BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                                    if (fixingField != null)
-                                    {
-                                        fixingField.SetValue(form, isFixing);
-                                        Console.WriteLine($"PointInputForm의 isFixing 필드를 {isFixing}으로 업데이트했습니다.");
-                                    }
-                                    
-                                    // earnState 필드가 있으면 업데이트
-                                    FieldInfo earnStateField = form.GetType().GetField("earnState", 
-                                        BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                                    if (earnStateField != null)
-                                    {
-                                        earnStateField.SetValue(form, earnState);
-                                        Console.WriteLine($"PointInputForm의 earnState 필드를 {earnState}로 업데이트했습니다.");
-                                    }
-                                }
+                                updateState.Invoke(form, new object[] { isFixing });
+                                Console.WriteLine("PointInputForm 상태 업데이트 메서드 호출됨");
                             }
-                            catch (Exception formEx)
+                            else
                             {
-                                Console.WriteLine($"PointInputForm 상태 업데이트 중 오류: {formEx.Message}");
+                                // UpdateFixingState 메서드가 없는 경우 필드 직접 업데이트
+                                FieldInfo fixingField = form.GetType().GetField("isFixing", 
+                                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                                if (fixingField != null)
+                                {
+                                    fixingField.SetValue(form, isFixing);
+                                    Console.WriteLine($"PointInputForm의 isFixing 필드를 {isFixing}으로 업데이트했습니다.");
+                                }
+                                    
+                                // earnState 필드가 있으면 업데이트
+                                FieldInfo earnStateField = form.GetType().GetField("earnState", 
+                                    BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                                if (earnStateField != null)
+                                {
+                                    earnStateField.SetValue(form, earnState);
+                                    Console.WriteLine($"PointInputForm의 earnState 필드를 {earnState}로 업데이트했습니다.");
+                                }
                             }
                         }
-                    }
-                }
-                finally
-                {
-                    IDisposable disposable = enumerator as IDisposable;
-                    if (disposable != null)
-                    {
-                        disposable.Dispose();
+                        catch (Exception formEx)
+                        {
+                            Console.WriteLine($"PointInputForm 상태 업데이트 중 오류: {formEx.Message}");
+                        }
                     }
                 }
             }
