@@ -38,7 +38,7 @@ namespace PointManagement
         private readonly Color backspaceBtnColor = Color.FromArgb(225, 235, 255);       // 백스페이스 버튼 색상
 
         /// <summary>
-        /// Stored for the form's lifetime but not read by any shown method.
+        /// Stored for the form's lifetime but not read by any method.
         /// </summary>
         private string userMid;
         private string accessToken;
@@ -321,7 +321,7 @@ namespace PointManagement
             };
             fixedValuePanel.Region = NativeMethods.RegionFromHrgn(CreateRoundRectRgn(0, 0, fixedValuePanel.Width, fixedValuePanel.Height, 15, 15));
             // Tags are set on the fixed and percent panels and their shadows but are not read by
-            // any shown method.
+            // any method.
             fixedValuePanel.Tag = "FixedValuePanel"; // 태그 추가로 명확하게 식별
             
             fixedValueShadow = new Panel

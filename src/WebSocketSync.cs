@@ -222,7 +222,7 @@ namespace PointManagement
                                     
                                     Point tabletStatusPos;
                                     
-                                    // 포인트/스탬프 표시 폼이 있으면 그 위에, 없으면 combo_box_form2 위에 배치
+                                    // 포인트/스탬프 표시 폼이 있으면 그 위에, 없으면 form2 위에 배치
                                     if (pointStampForm != null && pointStampForm.Visible)
                                     {
                                         // The bar sits 3 px above the point/stamp form, or 10 px
